@@ -19,6 +19,7 @@ namespace KNmTraopBD.ServiceReference {
         object AS_DataRequest(string ProviderName, object[] Data);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmTraopWCF/AS_GetProviderNames", ReplyAction="http://kactus/IKNmTraopWCF/AS_GetProviderNamesResponse")]
+        [System.ServiceModel.ServiceKnownTypeAttribute(typeof(object[]))]
         object AS_GetProviderNames();
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmTraopWCF/AS_GetParams", ReplyAction="http://kactus/IKNmTraopWCF/AS_GetParamsResponse")]
