@@ -42,8 +42,8 @@ namespace KNmTraopBD
 
         /// <summary>
         /// Rebuilds the channel and replays the stored login. A return of 1 is treated as a failed
-        /// login and surfaces as a COMException carrying the server's error text; any other value
-        /// counts as success.
+        /// login and surfaces as a COMException carrying the server's or the connection's error
+        /// text; any other value counts as success.
         /// </summary>
         private void InicializaServer()
         {
@@ -63,8 +63,11 @@ namespace KNmTraopBD
         {
             this.g_valueA = valueA;
             this.g_valueB = valueB;
-            // Replaces the channel without closing the old one; only the newest channel is used
-            // from here on.
+            // Aborts the old channel, which may be faulted, so that only the newest one stays open.
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<IKNmTraopWCF>(valueA,valueB).Channel;
         }
 
@@ -339,8 +342,8 @@ namespace KNmTraopBD
 
         /// <summary>
         /// Stores the input before the call so a later reconnect can replay it. A connection
-        /// failure or timeout does not throw: it returns 0 with the exception text in p_txtError
-        /// and 0 in p_data_out.
+        /// failure or timeout does not throw: it returns 1, a failed login, with the exception text
+        /// in p_txtError and 0 in p_data_out.
         /// </summary>
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
         {
@@ -364,13 +367,13 @@ namespace KNmTraopBD
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
