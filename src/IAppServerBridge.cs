@@ -11,7 +11,7 @@ namespace KNmTraopBD
     [ComVisible(true)]
     public interface IAppServerBridge
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string server, string serviceName);
         /// <summary>
         /// Its input is stored and replayed on every automatic reconnect.
         /// </summary>

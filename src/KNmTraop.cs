@@ -37,8 +37,8 @@ namespace KNmTraopBD
         /// <summary>
         /// Kept from Set_Appserver so a reconnect can rebuild the channel with the same two values.
         /// </summary>
-        String g_valueA;
-        String g_valueB;
+        String g_server;
+        String g_serviceName;
 
         /// <summary>
         /// Rebuilds the channel and replays the stored login. A return of 1 is treated as a failed
@@ -49,7 +49,7 @@ namespace KNmTraopBD
         {
             // The service contract requires a session, so a new channel starts without one and
             // must log in before the retried call.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_server, g_serviceName);
             if(ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -59,16 +59,16 @@ namespace KNmTraopBD
         {
 
         }
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string server, string serviceName)
         {
-            this.g_valueA = valueA;
-            this.g_valueB = valueB;
+            this.g_server = server;
+            this.g_serviceName = serviceName;
             // Aborts the old channel, which may be faulted, so that only the newest one stays open.
             if (com != null)
             {
                 ((IClientChannel)com).Abort();
             }
-            com = new ServiceWrapper<IKNmTraopWCF>(valueA,valueB).Channel;
+            com = new ServiceWrapper<IKNmTraopWCF>(server,serviceName).Channel;
         }
 
         /// <summary>

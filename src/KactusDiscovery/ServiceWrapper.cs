@@ -14,12 +14,12 @@ namespace KactusDiscovery
         /// </summary>
         public T Channel { get; private set; }
 
-        /// <param name="valueA">The server as host:port.</param>
-        /// <param name="valueB">The service's name.</param>
-        public ServiceWrapper(string valueA, string valueB)
+        /// <param name="server">The server as host:port.</param>
+        /// <param name="serviceName">The service's name.</param>
+        public ServiceWrapper(string server, string serviceName)
         {
             NetTcpBinding binding = new NetTcpBinding(SecurityMode.None);
-            EndpointAddress address = new EndpointAddress(new Uri("net.tcp://" + valueA + "/" + valueB));
+            EndpointAddress address = new EndpointAddress(new Uri("net.tcp://" + server + "/" + serviceName));
             Channel = new ChannelFactory<T>(binding, address).CreateChannel();
         }
     }
