@@ -148,9 +148,7 @@ namespace KNmTraopBD
             }
 
             object[] obj;
-            // The DBNull test is redundant after the replacement above, but it keeps DBNull from
-            // ever reaching the cast.
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
             {
                 obj = (object[])Params;
 
@@ -203,7 +201,7 @@ namespace KNmTraopBD
         public object AS_DataRequest(string ProviderName, object Data)
         {
             object[] obj;
-            if (!(Data is System.DBNull))
+            if (!(Data is DBNull))
             {
                obj = (object[]) Data;
             }
@@ -352,9 +350,8 @@ namespace KNmTraopBD
                 g_data_in = p_data_in;
                 // The cast runs inside the try, so a non-array input comes back as a COMException
                 // carrying only the cast message.
-                object[] data_in = (object[])p_data_in;
                 object[] data_out;
-                int returnValue = com.ProgramLogin(data_in, out data_out, out p_txtError);
+                int returnValue = com.ProgramLogin((object[])p_data_in, out data_out, out p_txtError);
                 p_data_out = data_out;
                 return returnValue;
 
@@ -387,7 +384,7 @@ namespace KNmTraopBD
         /// </summary>
         public int Generic(object pDataIN, out object pDataOUT)
         {
-            object[] pDataObject = null;
+            object[] pDataObject;
             if (!(pDataIN is DBNull))
             {
                 pDataObject = (object[])pDataIN;
@@ -478,10 +475,9 @@ namespace KNmTraopBD
         {            
             try
             {
-                object[] pArrProgramaObject = (object[])pArrPrograma;
                 object[] pDataOUTObject;
 
-                com.BuscarPathProgramaArreglo(pArrProgramaObject, pStParams, pStTipUsua, pStCodUsua, out pDataOUTObject);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pDataOUTObject);
                 pDataOUT = pDataOUTObject;
 
             }
@@ -506,10 +502,7 @@ namespace KNmTraopBD
         {
             try
             {
-                object[] pDataObject = (object[])pDataIN;
-
-                int retorno = com.GenerarRMT(pDataObject);
-                return retorno;
+                return com.GenerarRMT((object[])pDataIN);
 
             }
             catch (FaultException ex)
@@ -533,8 +526,7 @@ namespace KNmTraopBD
         {
             try
             {
-                object[] pDataObject = (object[])pDataIN;
-                com.AsignaEmpresa(pDataObject);
+                com.AsignaEmpresa((object[])pDataIN);
 
             }
             catch (FaultException ex)
@@ -560,14 +552,12 @@ namespace KNmTraopBD
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
-            object[] pDataObject;
             object[] pDataObjectOut;
             int retorno;
 
             try
             {
-                pDataObject = (object[])pDataIN;
-                retorno = com.EjecutarSQL(pDataObject, out pDataObjectOut, out pStError);
+                retorno = com.EjecutarSQL((object[])pDataIN, out pDataObjectOut, out pStError);
                 pDataOUT = pDataObjectOut;
                 return retorno;
 
@@ -579,22 +569,16 @@ namespace KNmTraopBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                // Cast again because the first cast's local is not definitely assigned in this
-                // handler.
-                object[] pDataObject2 = (object[])pDataIN;
-                object[] pDataObjectOut2;
-                int retorno2 = com.EjecutarSQL(pDataObject2, out pDataObjectOut2, out pStError);
-                pDataOUT = pDataObjectOut2;
-                return retorno2;
+                retorno = com.EjecutarSQL((object[])pDataIN, out pDataObjectOut, out pStError);
+                pDataOUT = pDataObjectOut;
+                return retorno;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                object[] pDataObject3 = (object[])pDataIN;
-                object[] pDataObjectOut3;
-                int retorno3 = com.EjecutarSQL(pDataObject3, out pDataObjectOut3, out pStError);
-                pDataOUT = pDataObjectOut3;
-                return retorno3;
+                retorno = com.EjecutarSQL((object[])pDataIN, out pDataObjectOut, out pStError);
+                pDataOUT = pDataObjectOut;
+                return retorno;
             }
             catch (Exception ex)
             {
